@@ -20,6 +20,7 @@ namespace KNmCaPreBD.ServiceReference
         [OperationContract(Action = "http://kactus/IKNmCaPreWCF/AS_DataRequest", ReplyAction = "http://kactus/IKNmCaPreWCF/AS_DataRequestResponse")]
         object AS_DataRequest(string ProviderName, object[] Data);
 
+        [ServiceKnownType(typeof(object[]))]
         [OperationContract(Action = "http://kactus/IKNmCaPreWCF/AS_GetProviderNames", ReplyAction = "http://kactus/IKNmCaPreWCF/AS_GetProviderNamesResponse")]
         object AS_GetProviderNames();
 
