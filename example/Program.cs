@@ -33,7 +33,7 @@ namespace Ejemplo
                 return 1;
 
             object filas = new object[] { new object[] { 1, "Ana" }, new object[] { 2, "Luis" } };
-            Mostrar("AS_ApplyUpdates", cliente.AS_ApplyUpdates("Empleados", filas, 0, out int errores, ref owner) + " errores " + errores);
+            Mostrar("AS_ApplyUpdates", Texto(cliente.AS_ApplyUpdates("Empleados", filas, 0, out int errores, ref owner)) + " errores " + errores);
             Mostrar("AS_GetRecords", Texto(cliente.AS_GetRecords("Empleados", -1, out int leidas, 0, "", ref parametros, ref owner)) + " filas " + leidas);
             Mostrar("AS_GetProviderNames", cliente.AS_GetProviderNames());
             Mostrar("AS_GetParams", cliente.AS_GetParams("Empleados", ref owner));
