@@ -19,7 +19,7 @@ namespace KNmCaPreBD
     {
         /// <summary>
         /// Replaced by every Set_Appserver call, including the one inside InicializaServer; the old
-        /// channel is not closed at that point.
+        /// channel is aborted at that point.
         /// </summary>
         private IKNmCaPreWCF com;
 
@@ -41,9 +41,10 @@ namespace KNmCaPreBD
         #region Metodos para IAppserver
 
         /// <summary>
-        /// On a communication error or timeout this reconnects, logs in again and sends the same
-        /// delta a second time; a failure in that retry escapes the catch blocks unwrapped. A null
-        /// result becomes DBNull so the COM caller gets a variant rather than a missing value.
+        /// On a communication error or timeout this reconnects and logs in again, then raises the
+        /// error without sending the delta a second time, since the server may already have applied
+        /// it. A null result becomes DBNull so the COM caller gets a variant rather than a missing
+        /// value.
         /// </summary>
         public Object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -65,18 +66,12 @@ namespace KNmCaPreBD
             catch (System.ServiceModel.CommunicationException ex)
             {
                 InicializaServer();
-                papelResult = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (papelResult == null)
-                    return DBNull.Value;
-                return papelResult;
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (TimeoutException ex)
             {
                 InicializaServer();
-                papelResult = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (papelResult == null)
-                    return DBNull.Value;
-                return papelResult;
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -498,8 +493,8 @@ namespace KNmCaPreBD
             }
         }
         /// <summary>
-        /// On a communication error or timeout the statement is executed again after reconnecting;
-        /// a statement that reached the server before the failure can run twice.
+        /// On a communication error or timeout this reconnects and logs in again, then raises the
+        /// error without executing the statement again, since it may already have run on the server.
         /// </summary>
         public Int32 EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -521,24 +516,12 @@ namespace KNmCaPreBD
             catch (System.ServiceModel.CommunicationException ex)
             {
                 InicializaServer();
-                object[] pDataINA2 = (object[])pDataIN;
-                object[] pDataOUTA2;
-                int retorno2;
-                retorno2 = com.EjecutarSQL(pDataINA2, out pDataOUTA2, out pStError);
-                pDataOUT = pDataOUTA2;
-
-                return retorno2;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (TimeoutException ex)
             {
                 InicializaServer();
-                object[] pDataINA3 = (object[])pDataIN;
-                object[] pDataOUTA3;
-                int retorno3;
-                retorno3 = com.EjecutarSQL(pDataINA3, out pDataOUTA3, out pStError);
-                pDataOUT = pDataOUTA3;
-
-                return retorno3;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {
@@ -571,6 +554,8 @@ namespace KNmCaPreBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IKNmCaPreWCF>(valueA, valueB).Channel;
         }
         private void OnChannelFaulted(object sender, EventArgs e)

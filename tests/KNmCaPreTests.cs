@@ -113,8 +113,13 @@ namespace KNmCaPreBD.Tests
             Login("clave");
             Reiniciar();
             Assert.Empty(Registros("SinFilas"));
+            // An update is not sent again after the rebuild: the server may already have applied it.
             Reiniciar();
+            Assert.Throws<COMException>(() => cliente.EjecutarSQL(new object[] { "UPDATE T SET A = 2" }, out salida, out error));
             Assert.Equal(0, cliente.EjecutarSQL(new object[] { "UPDATE T SET A = 2" }, out salida, out error));
+            Reiniciar();
+            Assert.Throws<COMException>(() => cliente.AS_ApplyUpdates("Reenvio", new object[] { new object[] { 3 } }, 0, out int errores, ref owner));
+            Assert.Empty(Registros("Reenvio"));
             Reiniciar();
             Assert.Throws<COMException>(() => cliente.Generic(new object[] { "a" }, out salida));
             object valores = "T";
