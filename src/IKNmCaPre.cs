@@ -15,7 +15,7 @@ namespace KNmCaPreBD
         /// <summary>
         /// Must be called first; every other member uses the channel it creates.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string address, string service);
         Int32 ProgramLogin(Object p_data_in, out Object p_data_out, out string p_txtError);
         Int32 Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();

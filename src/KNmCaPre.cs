@@ -30,8 +30,8 @@ namespace KNmCaPreBD
         private Object g_data_in;
         private Object g_data_out;
         private string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_address;
+        string g_service;
         /// <summary>
         /// Timeout text appended to the exception type name in several handlers; callers see it in
         /// place of the original message.
@@ -539,7 +539,7 @@ namespace KNmCaPreBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_address, g_service);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw (new COMException(g_Txterror));
@@ -548,15 +548,15 @@ namespace KNmCaPreBD
 
 
         /// <summary>
-        /// valueA and valueB are kept so InicializaServer can rebuild the channel after a failure.
+        /// address and service are kept so InicializaServer can rebuild the channel after a failure.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string address, string service)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_address = address;
+            g_service = service;
             if (com != null)
                 ((IClientChannel)com).Abort();
-            com = new ServiceWrapper<IKNmCaPreWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKNmCaPreWCF>(address, service).Channel;
         }
         private void OnChannelFaulted(object sender, EventArgs e)
         {

@@ -8,16 +8,16 @@ using System.ServiceModel.Description;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Session channel to the service valueB on the server valueA (host[:port]) over net.tcp.
+    /// Session channel to net.tcp://{address}/{service}, address being host[:port].
     /// </summary>
     public class ServiceWrapper<T>
     {
         public T Channel { get; private set; }
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string address, string service)
         {
             ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress("net.tcp://" + valueA + "/" + valueB));
+                new EndpointAddress("net.tcp://" + address + "/" + service));
             AddKnownTypes(factory.Endpoint);
             Channel = factory.CreateChannel();
         }
