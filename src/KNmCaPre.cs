@@ -48,14 +48,14 @@ namespace KNmCaPreBD
         /// </summary>
         public Object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
-            object papelResult;
+            object resultado;
 
             try
             {
-                papelResult = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (papelResult == null)
+                resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (resultado == null)
                     return DBNull.Value;
-                return papelResult;
+                return resultado;
             }
             catch (FaultException ex)
             {
@@ -110,12 +110,12 @@ namespace KNmCaPreBD
                 aParams[0] = Params;
             }
 
-            object papelResult;
+            object resultado;
             try
             {
-                papelResult = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref aParams, ref OwnerData);
+                resultado = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref aParams, ref OwnerData);
                 Params = "";
-                return papelResult;
+                return resultado;
             }
             catch (FaultException ex)
             {
@@ -124,16 +124,16 @@ namespace KNmCaPreBD
             catch (System.ServiceModel.CommunicationException ex)
             {
                 InicializaServer();
-                papelResult = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref aParams, ref OwnerData);
+                resultado = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref aParams, ref OwnerData);
                 Params = "";
-                return papelResult;
+                return resultado;
             }
             catch (TimeoutException ex)
             {
                 InicializaServer();
-                papelResult = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref aParams, ref OwnerData);
+                resultado = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref aParams, ref OwnerData);
                 Params = "";
-                return papelResult;
+                return resultado;
             }
             catch (Exception ex)
             {
