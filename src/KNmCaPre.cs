@@ -100,7 +100,7 @@ namespace KNmCaPreBD
             object[] aParams;
             // A non-array value, including null, is wrapped in a one-element array because the
             // service takes object[].
-            if ((Params is object[]) && !(Params is System.DBNull))
+            if (Params is object[])
             {
                 aParams = (object[])Params;
             }
@@ -445,10 +445,7 @@ namespace KNmCaPreBD
             try
             {
                 object[] aDataIN = (object[])pDataIN;
-                int retorno;
-                retorno = com.GenerarRMT(aDataIN);
-
-                return retorno;
+                return com.GenerarRMT(aDataIN);
             }
             catch (FaultException ex)
             {
